@@ -80,6 +80,7 @@ namespace torneTec.InterfaceDefinitions.PlatformManagement
     public interface IPlatformObjectGroup
     {
         IEnumerator<IPlatformObject> GetEnumerator();
+        void Insert(IPlatformObject platform);
         IPlatformObject Add(PlatformType PlatformType);
         bool ContainsKey(string key);
         IPlatformObject Find(Predicate<IPlatformObject> match);

@@ -502,12 +502,12 @@ namespace torneTec.PlatformManagement.Platforms
                             // Progress from 1 to 20 covers the reset and stop phases. Loading
                             // starts at 40.
                             int memberProgress = 40;
+                            result = PNGDownloadResult.success;
                             // This loop walks the parts in file order, not ServiceId order. Parts
                             // with no platform are skipped.
                             foreach (IRtpInfo rtpInfo in parseResult.RtpInfos)
                             {
                                 KeyValuePair<IRtpInfo, IPlatformObject> element = new KeyValuePair<IRtpInfo, IPlatformObject>(rtpInfo, mapping[rtpInfo]);
-                                result = PNGDownloadResult.success;
                                 if (element.Value != null)
                                 {
                                     string processorName = new FileInfo(element.Key.TargetPath).Name;

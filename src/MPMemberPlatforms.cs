@@ -282,8 +282,11 @@ namespace torneTec.PlatformManagement.Platforms {
 
         PrepareAddMember(NewPlatform);
 
-        // Unlike Insert, the new member's IsMpMember is not set here.
         if (platforms.Add(NewPlatform)) {
+          IMultiprocessorMember member = NewPlatform as IMultiprocessorMember;
+          if (member != null) {
+            member.IsMpMember = true;
+          }
           FireEvent(PlatformInserted, new CollectionEventArgs(NewPlatform));
         }
       }

@@ -146,9 +146,8 @@ namespace torneTec.PlatformManagement.Platforms
 
             IHardwareNode mpNode = FindMpNode();
             // The platform is unsubscribed first so it raises no further updates, and then its
-            // root node is looked up in this tree. The lookup uses this MP platform, not the
-            // removed member.
-            IHardwareNode roodNode = FindMemberRootNode2(this);
+            // root node is looked up in this tree.
+            IHardwareNode roodNode = FindMemberRootNode2(member);
 
             if (mpNode != null && roodNode != null)
             {
@@ -335,8 +334,6 @@ namespace torneTec.PlatformManagement.Platforms
                     case TransactionType.TtChangeProcessorState:
                     case TransactionType.TtChangeRunningState:
                     case TransactionType.TtReset:
-                    // TtStopRtp pauses verification here, but TransactionStateChanged has no case
-                    // that turns it back on. StopRtp calls Verify directly in its finally block.
                     case TransactionType.TtStopRtp:
                     {
                         // State changes pause verification only when this platform takes part in
@@ -368,6 +365,7 @@ namespace torneTec.PlatformManagement.Platforms
                         case TransactionType.TtChangeProcessorState:
                         case TransactionType.TtChangeRunningState:
                         case TransactionType.TtReset:
+                        case TransactionType.TtStopRtp:
                         {
                             VerificationHelper.VerificationEnabled = true;
                             break;
@@ -760,7 +758,7 @@ namespace torneTec.PlatformManagement.Platforms
                 return false;
             }
 
-            PNGDownloadResult result = PNGDownloadResult.DrSucceeded;
+            PNGDownloadResult result = PNGDownloadResult.DrFailed;
             Cursor.Current = Cursors.WaitCursor;
 
             try
@@ -819,8 +817,8 @@ namespace torneTec.PlatformManagement.Platforms
                 Cursor.Current = Cursors.Default;
             }
 
-            // A request or start that is refused leaves result at its initial DrSucceeded value,
-            // so the method returns true even though nothing was stopped.
+            // A request or start that is refused leaves result at its initial DrFailed value, so
+            // the method returns false.
             return result == PNGDownloadResult.DrSucceeded;
         }
         

@@ -78,7 +78,8 @@ namespace torneTec.PlatformManagement.PlatformObjects.DownloadManager
 
     /// <summary>
     /// Answers the download manager's questions. The host asks the user; this stand-in confirms each
-    /// question, says so on the console, and takes the flash target from the load option.
+    /// question, or gives the user's answer when one is set, says so on the console, and takes the flash
+    /// target from the load option.
     /// </summary>
     public class DownloadSteerer : ISteerer
     {
@@ -89,16 +90,21 @@ namespace torneTec.PlatformManagement.PlatformObjects.DownloadManager
             this.options = options;
         }
 
+        /// <summary>What the user answers to a question; null, or no answer, confirms.</summary>
+        public static Func<string, object> UserAnswers { get; set; }
+
         public object Query(string query, params object[] arguments)
         {
-            object answer;
-            switch (query)
+            object answer = UserAnswers == null ? null : UserAnswers(query);
+            switch (answer == null ? query : null)
             {
                 case "ApplicationTargetFlash":
                     answer = (options & LoadOption.WriteToFlash) != 0;
                     break;
                 case "ApplicationAlreadyLoadedTerminated":
                     answer = (int)RTApplicationQueryResult.Reload;
+                    break;
+                case null:
                     break;
                 default:
                     answer = true;

@@ -221,7 +221,13 @@ namespace torneTec.PlatformManagement.PlatformObjects
             Say("reset");
         }
 
-        public void WriteHWCheckKeyword() { HardwareCheckState = "keyword written"; }
+        /// <summary>The keyword takes the application's place, so the core no longer runs it.</summary>
+        public void WriteHWCheckKeyword()
+        {
+            state = ProcessorState.PsStopped;
+            terminated = application != null;
+            HardwareCheckState = "keyword written";
+        }
 
         public void StartHardwareCheckLoop() { HardwareCheckState = "check loop running"; }
 

@@ -39,17 +39,13 @@ namespace torneTec.Common.MessageHandler
     /// <summary>Carries a message that a platform raises instead of an answer.</summary>
     public class PlatformMessageException : Exception
     {
-        public PlatformMessageException(BaseMessage message) : base(message.ToString()) { PlatformMessage = message; }
-        public BaseMessage PlatformMessage { get; private set; }
+        public PlatformMessageException(BaseMessage message) : base(message.ToString()) { }
     }
 }
 
 namespace torneTec.Common.MessageHandler.MessageWrapper
 {
-    public interface IContext : IDisposable
-    {
-        BaseMessage Message { get; }
-    }
+    public interface IContext : IDisposable { }
 
     public interface IMessageWrapper
     {

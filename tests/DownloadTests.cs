@@ -88,7 +88,7 @@ namespace Tests
         {
             Dictionary<string, Func<MpSystem, string>> cases = new Dictionary<string, Func<MpSystem, string>>
             {
-                { "1800.1", s => { s.Board("C").Present = false; s.Mp.Verify(new Dictionary<string, object> { { "ClibAccessManagement", new ClibAccessManagement() } }); return s.Sdf("Multiprocessor", Parts); } },
+                { "1800.1", s => { s.Board("C").Present = false; s.Mp.Verify(MpSystem.Clib); return s.Sdf("Multiprocessor", Parts); } },
                 { "missing", s => { string sdf = s.Sdf("Multiprocessor", Parts); File.Delete(sdf); return sdf; } },
                 { "not sdf", s => { string txt = Path.ChangeExtension(s.Sdf("Multiprocessor", Parts), ".txt"); File.WriteAllText(txt, ""); return txt; } },
                 { "duplicate", s => { s.Board("C").ProcessorName = "MASTER"; return s.Sdf("Multiprocessor", Parts); } },
@@ -216,6 +216,19 @@ namespace Tests
                 Assert.Equal(new[] { "1800.6", "1800.7" }, system.Numbers.Skip(2));
                 Assert.False(system.Mp.GetMenuItemEnabled(MpNode(system), 3));
                 Assert.False(system.Mp.GetMenuItemEnabled(MpNode(system), 4));
+            }
+        }
+
+        [Fact]
+        public void StopOfMultiCoreMembersResetsTheBoards()
+        {
+            using (MpSystem system = new MpSystem(MpSystem.Boards(extraA: "Core=0", extraB: "Core=1")))
+            {
+                Load(system, system.Sdf("Multiprocessor", Parts));
+                Assert.True(system.Mp.StopRtp());
+                Assert.Equal("checked", system.Board("C").HardwareCheckState);
+                Assert.True(system.Board("B").IsMemberApplicationTerminated());
+                Assert.False(system.Mp.GetMenuItemEnabled(MpNode(system), 3));
             }
         }
 

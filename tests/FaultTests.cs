@@ -12,8 +12,6 @@ namespace Tests
     /// <summary>Issue 7: the five faults of GAPS.md section B, each through MPPlatform as the example joins it.</summary>
     public class FaultTests
     {
-        private static readonly Dictionary<string, object> Clib = new Dictionary<string, object> { { "ClibAccessManagement", new ClibAccessManagement() } };
-
         [Fact]
         public void RemovedMemberLeavesTheTree()
         {
@@ -32,7 +30,7 @@ namespace Tests
                 Assert.NotNull(((IRTApplicationSupportingPlatform)system.Mp).LoadRTApplication(system.Sdf("Multiprocessor", "MASTER", "SLAVE", "SLAVE_B"), LoadOption.Normal));
                 Assert.True(system.Mp.StopRtp());
                 system.Board("B").Present = false;
-                system.Mp.Verify(Clib);
+                system.Mp.Verify(MpSystem.Clib);
                 Assert.False((bool)system.Mp.GetPlatformInformation(PlatformInformation.PlugState));
             }
         }

@@ -18,6 +18,9 @@ namespace Tests
         public readonly HostServices Host = new HostServices();
         public readonly MPPlatform Mp;
 
+        /// <summary>The verify and check-error info that the host hands platforms.</summary>
+        public static readonly Dictionary<string, object> Clib = new Dictionary<string, object> { { "ClibAccessManagement", new ClibAccessManagement() } };
+
         public MpSystem(string boards)
         {
             Directory.CreateDirectory(Folder);

@@ -20,8 +20,6 @@ namespace Tests
     /// <summary>Issue 3: start, members, register, verification, information, automation, dispose.</summary>
     public class PlatformTests
     {
-        private static readonly Dictionary<string, object> Clib = new Dictionary<string, object> { { "ClibAccessManagement", new ClibAccessManagement() } };
-
         [Fact]
         public void StartShowsMemberRootsUnderMpSystemWithMultiCoreFirstInMergeIdOrder()
         {
@@ -95,12 +93,12 @@ namespace Tests
                 Assert.False((bool)system.Mp.GetPlatformInformation(PlatformInformation.PlugState));
 
                 system.Board("C").Present = true;
-                system.Mp.Verify(Clib);
+                system.Mp.Verify(MpSystem.Clib);
                 Assert.True((bool)system.Mp.GetPlatformInformation(PlatformInformation.PlugState));
                 Assert.True((bool)system.Board("C").GetPlatformInformation(PlatformInformation.PlugState));
 
                 system.Board("A").Present = false;
-                system.Mp.Verify(Clib);
+                system.Mp.Verify(MpSystem.Clib);
                 Assert.False((bool)system.Mp.GetPlatformInformation(PlatformInformation.PlugState));
                 Assert.Equal(1, plugged);
                 Assert.Equal(1, unplugged);
@@ -113,8 +111,8 @@ namespace Tests
         {
             using (MpSystem system = new MpSystem(MpSystem.Boards()))
             {
-                system.Mp.CheckError(Clib);
-                Assert.All(new[] { "A", "B", "C" }, n => Assert.Same(Clib["ClibAccessManagement"], system.Board(n).LastClibAccess));
+                system.Mp.CheckError(MpSystem.Clib);
+                Assert.All(new[] { "A", "B", "C" }, n => Assert.Same(MpSystem.Clib["ClibAccessManagement"], system.Board(n).LastClibAccess));
             }
         }
 
@@ -194,8 +192,8 @@ namespace Tests
                 system.Mp.Dispose();
                 Assert.Equal(1, removedTrees);
                 Assert.Null(system.Mp.Platforms);
-                system.Mp.Verify(Clib);
-                system.Mp.CheckError(Clib);
+                system.Mp.Verify(MpSystem.Clib);
+                system.Mp.CheckError(MpSystem.Clib);
             }
         }
     }

@@ -37,7 +37,7 @@ namespace Example
                 return 1;
             }
             MPPlatform mp = Start(IniFile.Read(args[0]), new HostServices());
-            Print(mp.PlatformRootNode, 0, mp);
+            Print(mp.PlatformRootNode, 0);
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -112,7 +112,7 @@ namespace Example
             {
                 case "tree":
                     Console.WriteLine(mp.DisplayName);
-                    Print(mp.PlatformRootNode, 0, mp);
+                    Print(mp.PlatformRootNode, 0);
                     break;
                 case "verify":
                     Verify(mp);
@@ -180,7 +180,7 @@ namespace Example
             }
         }
 
-        private static void Print(IPlatformNode node, int depth, MPPlatform mp)
+        private static void Print(IPlatformNode node, int depth)
         {
             PlatformNode<IHardwareNode> platformNode = (PlatformNode<IHardwareNode>)node;
             IHardwareProperties properties = (IHardwareProperties)platformNode.Item;
@@ -191,7 +191,7 @@ namespace Example
             Console.WriteLine("{0}{1} {2} {3}", new string(' ', 2 * depth), node.Type, node.Name, string.Join(" ", values));
             foreach (IPlatformNode child in node.Children)
             {
-                Print(child, depth + 1, mp);
+                Print(child, depth + 1);
             }
         }
 

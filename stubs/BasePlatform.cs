@@ -151,6 +151,7 @@ namespace torneTec.PlatformManagement.PlatformObjects
         public virtual bool Create(object featureManager, object configuration)
         {
             FeatureManager = featureManager as IFeatureManager;
+            verificationHelper = CreatePlatformVerificationHelper();
             XmlParserInternal = new PlatformXmlParser(PlatformNodes);
             HardwareNodesBuilderInternal = NewHardwareNodesBuilder(name => name, (reason, node, parent) => true);
             root = HardwareNodesBuilderInternal.CreateTree();

@@ -281,7 +281,7 @@ namespace torneTec.PlatformManagement.PlatformObjects.Utils
         public PlatformXmlParser(string xml)
         {
             document.LoadXml(xml);
-            AddNodeProperties(xml);
+            AddNodeProperties(document);
         }
 
         public bool GetNodeProperties(string nodeType, out NodeProperties properties)
@@ -293,6 +293,11 @@ namespace torneTec.PlatformManagement.PlatformObjects.Utils
         {
             XmlDocument nodes = new XmlDocument();
             nodes.LoadXml(xml);
+            AddNodeProperties(nodes);
+        }
+
+        private void AddNodeProperties(XmlDocument nodes)
+        {
             foreach (XmlElement node in nodes.SelectNodes("//Node"))
             {
                 nodeProperties[node.GetAttribute("Type")] = new NodeProperties(node.GetAttribute("Type"),

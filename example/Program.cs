@@ -139,7 +139,8 @@ namespace Example
                     break;
                 case "load":
                     IRealTimeApplication loaded = ((IRTApplicationSupportingPlatform)mp).LoadRTApplication(
-                        Path.GetFullPath(words[1]), words.Length > 2 && words[2] == "keep" ? LoadOption.KeepData : LoadOption.Normal);
+                        Path.GetFullPath(words[1]), words.Length < 3 ? LoadOption.Normal
+                        : words[2] == "keep" ? LoadOption.KeepData : words[2] == "flash" ? LoadOption.WriteToFlash : LoadOption.Normal);
                     Console.WriteLine(loaded == null ? "nothing loaded" : "loaded " + loaded.Name);
                     break;
                 case "stop":
@@ -175,7 +176,7 @@ namespace Example
                     Console.WriteLine(configuration.Platforms.Remove(words[1]) ? "removed " + words[1] : "no member " + words[1]);
                     break;
                 default:
-                    Console.WriteLine("commands: tree, verify, menu <id> [node], load <sdf> [keep], stop, topology, info <name>, support, platforms, remove <member>, quit");
+                    Console.WriteLine("commands: tree, verify, menu <id> [node], load <sdf> [keep|flash], stop, topology, info <name>, support, platforms, remove <member>, quit");
                     break;
             }
         }

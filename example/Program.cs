@@ -138,9 +138,9 @@ namespace Example
                     }
                     break;
                 case "load":
-                    IRealTimeApplication loaded = ((IRTApplicationSupportingPlatform)mp).LoadRTApplication(
-                        Path.GetFullPath(words[1]), words.Length < 3 ? LoadOption.Normal
-                        : words[2] == "keep" ? LoadOption.KeepData : words[2] == "flash" ? LoadOption.WriteToFlash : LoadOption.Normal);
+                    string option = words.Length > 2 ? words[2] : null;
+                    IRealTimeApplication loaded = ((IRTApplicationSupportingPlatform)mp).LoadRTApplication(Path.GetFullPath(words[1]),
+                        option == "keep" ? LoadOption.KeepData : option == "flash" ? LoadOption.WriteToFlash : LoadOption.Normal);
                     Console.WriteLine(loaded == null ? "nothing loaded" : "loaded " + loaded.Name);
                     break;
                 case "stop":

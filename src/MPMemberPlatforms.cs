@@ -179,10 +179,10 @@ namespace torneTec.PlatformManagement.Platforms {
         ret = this.ItemByName((string)index);
       } else {
         try {
-          // A non-int such as a long or a boxed short throws InvalidCastException, and a bad
-          // position throws ArgumentOutOfRangeException; both end as null. Position order follows
-          // HashSet enumeration.
-          ret = this.platforms.ElementAt((int)index);
+          // A value that is no number throws InvalidCastException, and a bad position throws
+          // ArgumentOutOfRangeException; both end as null. Position order follows HashSet
+          // enumeration.
+          ret = this.platforms.ElementAt(Convert.ToInt32(index));
         } catch (InvalidCastException) {
         } catch (ArgumentOutOfRangeException) {
         }
@@ -249,8 +249,13 @@ namespace torneTec.PlatformManagement.Platforms {
     /// </summary>
     bool IPlatformObjectGroup.RemoveAll() {
       // Events fire before Clear, so handlers still see every member in the set; the members are
-      // not disposed and their member flags stay set.
+      // not disposed, but are detached as in Remove.
       foreach (IPlatformObject pObj in this.platforms) {
+        IMultiprocessorMember member = pObj as IMultiprocessorMember;
+        if (member != null) {
+          member.IsMpMember = false;
+          member.ProcessorName = string.Empty;
+        }
         this.FireEvent(this.PlatformRemoved, new CollectionEventArgs(pObj));
       }
       this.platforms.Clear();

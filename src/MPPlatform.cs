@@ -325,8 +325,8 @@ namespace torneTec.PlatformManagement.Platforms
                     {
                         // Verification is paused for every load regardless of the affected
                         // platforms, so polling does not run against boards while they are being
-                        // written. It is turned back on in TransactionStateChanged only for
-                        // TtLoadCode, and only when this platform was affected.
+                        // written. It is turned back on in TransactionStateChanged when the load
+                        // ends; for TtLoadCode on this platform after the members are refreshed.
                         VerificationHelper.VerificationEnabled = false;
                         break;
                     }
@@ -366,6 +366,7 @@ namespace torneTec.PlatformManagement.Platforms
                         case TransactionType.TtChangeRunningState:
                         case TransactionType.TtReset:
                         case TransactionType.TtStopRtp:
+                        case TransactionType.TtLoad:
                         {
                             VerificationHelper.VerificationEnabled = true;
                             break;
@@ -390,6 +391,10 @@ namespace torneTec.PlatformManagement.Platforms
                             break;
                         }
                     }
+                }
+                else if (e.Transaction == TransactionType.TtLoad || e.Transaction == TransactionType.TtLoadCode)
+                {
+                    VerificationHelper.VerificationEnabled = true;
                 }
             }
 

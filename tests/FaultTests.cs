@@ -72,5 +72,35 @@ namespace Tests
                 Assert.DoesNotContain("1800.3", system.Numbers);
             }
         }
+
+        /// <summary>Issue 14, find 4: RemoveAll detaches the members as Remove does.</summary>
+        [Fact]
+        public void RemoveAllDetachesTheMembers()
+        {
+            using (MpSystem system = new MpSystem(MpSystem.Boards()))
+            {
+                PhsBasePlatformNG b = system.Board("B");
+                Assert.True(system.Configuration.Platforms.RemoveAll());
+                Assert.False(b.IsMpMember);
+                Assert.Equal(string.Empty, b.ProcessorName);
+            }
+        }
+
+        /// <summary>Issue 14, find 5: verification resumes after a plain load and after loads of other platforms.</summary>
+        [Fact]
+        public void VerificationResumesAfterEveryLoad()
+        {
+            foreach (KeyValuePair<TransactionType, string> load in new[] {
+                new KeyValuePair<TransactionType, string>(TransactionType.TtLoad, "MP1"),
+                new KeyValuePair<TransactionType, string>(TransactionType.TtLoadCode, "X") })
+            {
+                using (MpSystem system = new MpSystem(MpSystem.Boards()))
+                {
+                    system.Host.StartTransaction(load.Key, new[] { load.Value }, null);
+                    system.Host.FinishTransaction(load.Key, new[] { load.Value }, null);
+                    Assert.True(system.Mp.VerificationHelper.VerificationEnabled);
+                }
+            }
+        }
     }
 }

@@ -152,9 +152,11 @@ namespace torneTec.PlatformManagement.Platforms.Automation
       }
       else if (Index is short || Index is int)
       {
-        // Unlike Contains, a position outside 0 to Count - 1 is not checked here, so the list
-        // indexer throws ArgumentOutOfRangeException instead of returning null.
-        ret = memberPlatforms[Convert.ToInt32(Index)];
+        // A position outside 0 to Count - 1 gives null, as Contains gives false.
+        if (Contains(Index))
+        {
+          ret = memberPlatforms[Convert.ToInt32(Index)];
+        }
       }
       return ret;
     }

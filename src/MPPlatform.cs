@@ -89,13 +89,13 @@ namespace torneTec.PlatformManagement.Platforms
             // The member's root is hung under the MpSystem node only when both nodes exist. Before
             // the MP tree is built, the tree creation handler inserts it instead.
             IHardwareNode mpNode = FindMpNode();
-            IHardwareNode roodNode = FindMemberRootNode(e.Platform as IHardwareTree);
+            IHardwareNode rootNode = FindMemberRootNode(e.Platform as IHardwareTree);
 
-            if (mpNode != null && roodNode != null)
+            if (mpNode != null && rootNode != null)
             {
                 MPHardwareNodesBuilder nbuilder = HardwareNodesBuilderInternal as MPHardwareNodesBuilder;
                 nbuilder.InsertHardwareNode(
-                    roodNode as SimpleHardwareNode, mpNode as SimpleHardwareNode);
+                    rootNode as SimpleHardwareNode, mpNode as SimpleHardwareNode);
             }
         }
 
@@ -147,13 +147,13 @@ namespace torneTec.PlatformManagement.Platforms
             IHardwareNode mpNode = FindMpNode();
             // The platform is unsubscribed first so it raises no further updates, and then its
             // root node is looked up in this tree.
-            IHardwareNode roodNode = FindMemberRootNode2(member);
+            IHardwareNode rootNode = FindMemberRootNode2(member);
 
-            if (mpNode != null && roodNode != null)
+            if (mpNode != null && rootNode != null)
             {
                 MPHardwareNodesBuilder nbuilder = HardwareNodesBuilderInternal as MPHardwareNodesBuilder;
                 nbuilder.RemoveHardwareNode(
-                    roodNode as SimpleHardwareNode, mpNode as SimpleHardwareNode);
+                    rootNode as SimpleHardwareNode, mpNode as SimpleHardwareNode);
             }
         }
 
@@ -404,8 +404,6 @@ namespace torneTec.PlatformManagement.Platforms
         protected override IRealTimeApplication LoadRTApplication(
             String applicationFullPath, LoadOption options, bool silent)
         {
-            IRealTimeApplication loadedApp = null;
-
             // Disposing the helper at the end of the using block releases the requested
             // transaction on every path, including the return inside.
             using (TransactionHelperAdvanced transaction = new TransactionHelperAdvanced(
@@ -419,7 +417,7 @@ namespace torneTec.PlatformManagement.Platforms
                 }
             }
 
-            return loadedApp;
+            return null;
         }
 
         protected override IRealTimeApplication LoadRtApplicationInternal(
@@ -1311,21 +1309,21 @@ namespace torneTec.PlatformManagement.Platforms
                     IEnumerable<int> neighbours = null;
                     try
                     {
-                        object tmp = (platform as IPlatformInformation).GetPlatformInformation(PlatformInformation.GigalinkTopology);
-                        BaseMessage bm = tmp as BaseMessage;
+                        object topology = (platform as IPlatformInformation).GetPlatformInformation(PlatformInformation.GigalinkTopology);
+                        BaseMessage bm = topology as BaseMessage;
 
                         if (bm != null)
                         {               
-                            BaseMessage tmpMessage = NewMessageWithModuleName(
+                            BaseMessage skippedMessage = NewMessageWithModuleName(
                                 new TopologyCheckSkippedPrecondition(),
                                 this.PoName);
 
                             // With bForceMessageBox set, as for the menu command, the message is
                             // always shown as a dialog; otherwise its own dialog setting stays in
                             // force.
-                            tmpMessage.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : tmpMessage.DialogFormat;
+                            skippedMessage.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : skippedMessage.DialogFormat;
 
-                            MessageWrapper.Submit(tmpMessage);
+                            MessageWrapper.Submit(skippedMessage);
 
                             // One member that reports a message instead of a neighbour list ends
                             // the whole check as passed. Members after it are not added, and the
@@ -1334,7 +1332,7 @@ namespace torneTec.PlatformManagement.Platforms
                         }
                         else
                         {
-                            neighbours = tmp as IEnumerable<int>;
+                            neighbours = topology as IEnumerable<int>;
                         }
                     }
                     catch (ClibAccessException cae)
@@ -1344,12 +1342,12 @@ namespace torneTec.PlatformManagement.Platforms
 
                         neighbours = null;
 
-                        BaseMessage tmpMessage2 = NewMessageWithModuleName(
+                        BaseMessage errorMessage = NewMessageWithModuleName(
                             new ErrorTopologyCheck(), this.PoName);
 
-                        tmpMessage2.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : tmpMessage2.DialogFormat;
+                        errorMessage.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : errorMessage.DialogFormat;
 
-                        MessageWrapper.Submit(tmpMessage2);
+                        MessageWrapper.Submit(errorMessage);
                         
                         // A driver access error ends the check as failed after the driver error
                         // and the topology error have both been reported.
@@ -1357,13 +1355,13 @@ namespace torneTec.PlatformManagement.Platforms
                     }
                     catch (PlatformMessageException)
                     {
-                        BaseMessage tmpMessage3 = NewMessageWithModuleName(
+                        BaseMessage preconditionMessage = NewMessageWithModuleName(
                                 new TopologyCheckFailedPrecondition(),
                                 this.PoName);
 
-                        tmpMessage3.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : tmpMessage3.DialogFormat;
+                        preconditionMessage.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : preconditionMessage.DialogFormat;
 
-                        MessageWrapper.Submit(tmpMessage3);
+                        MessageWrapper.Submit(preconditionMessage);
 
                         return false;
                     }                    
@@ -1381,7 +1379,7 @@ namespace torneTec.PlatformManagement.Platforms
                 // The result of PerformDFS is true when some board links to a processor outside
                 // the member set; that case is reported before the all-connected check, which is
                 // then skipped.
-                bool tmpNonMembers = topologyGraph.PerformDFS();
+                bool anyNonMembers = topologyGraph.PerformDFS();
 
                 Trace.WriteLine("[MPPlatform] gigalink topology as follows:");
                 foreach (KeyValuePair<int, MPTopologyNode> item in topologyGraph.Members)
@@ -1389,20 +1387,20 @@ namespace torneTec.PlatformManagement.Platforms
                     // The trace format reads indices 0 to 3, so every topology node must have at
                     // least four neighbour entries or this line throws.
                     int[] n = item.Value.Neighbours.ToArray();
-                    string tmpString = string.Format("[MPPlatform] {0}: 0:{1} 1:{2} 2:{3} 3:{4}",
+                    string traceLine = string.Format("[MPPlatform] {0}: 0:{1} 1:{2} 2:{3} 3:{4}",
                         item.Key, n[0], n[1], n[2], n[3]);
-                    Trace.WriteLine(tmpString);
+                    Trace.WriteLine(traceLine);
                 }
 
-                if (tmpNonMembers)
+                if (anyNonMembers)
                 {
-                    BaseMessage tmpMessage4 = NewMessageWithModuleName(
+                    BaseMessage nonMembersMessage = NewMessageWithModuleName(
                         new TopologyCheckFailedNonMembers(),
                         this.PoName);
 
-                    tmpMessage4.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : tmpMessage4.DialogFormat;
+                    nonMembersMessage.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : nonMembersMessage.DialogFormat;
 
-                    MessageWrapper.Submit(tmpMessage4);
+                    MessageWrapper.Submit(nonMembersMessage);
                     Trace.WriteLine("[MPPlatform] At least one processor is connected to a non mp member.");
                     isValid = false;
                 }
@@ -1412,13 +1410,13 @@ namespace torneTec.PlatformManagement.Platforms
 
                     if (!isValid)
                     {
-                        BaseMessage tmpMessage5 = NewMessageWithModuleName(
+                        BaseMessage notConnectedMessage = NewMessageWithModuleName(
                         new TopologyCheckFailedNotConnected(),
                         this.PoName);
 
-                        tmpMessage5.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : tmpMessage5.DialogFormat;
+                        notConnectedMessage.DialogFormat = bForceMessageBox ? DialogFormat.DialogAlways : notConnectedMessage.DialogFormat;
 
-                        MessageWrapper.Submit(tmpMessage5);
+                        MessageWrapper.Submit(notConnectedMessage);
                     }                    
                 }
             }
@@ -1496,9 +1494,9 @@ namespace torneTec.PlatformManagement.Platforms
             else
             {
                 // Without register info, all processor names are cleared.
-                IEnumerable<IMultiprocessorMember> members =
+                IEnumerable<IMultiprocessorMember> mpMembers =
                     this.Platforms.Cast<IMultiprocessorMember>();
-                foreach (IMultiprocessorMember member in members)
+                foreach (IMultiprocessorMember member in mpMembers)
                 {
                     member.ProcessorName = String.Empty;
                 }
@@ -1543,9 +1541,7 @@ namespace torneTec.PlatformManagement.Platforms
             IEnumerable<IHardwareNode> nodes = HardwareTreeInternal.FindNodes(
                 hwNode => hwNode.HardwareType == "ProcessorBoard");
 
-            PlatformXmlParser parser = null;
-
-            parser = new PlatformXmlParser(
+            PlatformXmlParser parser = new PlatformXmlParser(
                 PlatformObjects.Properties.Resources.SupportInfoFile);
 
             IEnumerable<SupportInfoProperty> properties = null;
@@ -1720,7 +1716,7 @@ namespace torneTec.PlatformManagement.Platforms
                 Dictionary<int, String> serialProcessorName = new Dictionary<int, string>();
 
                 IPlatformInformation pInfo;
-                Object obj, obj2;
+                Object serial, processorName;
                 foreach (IPlatformObject platform in members)
                 {
                     pInfo = platform as IPlatformInformation;
@@ -1729,13 +1725,13 @@ namespace torneTec.PlatformManagement.Platforms
                         if (pInfo.HasPlatformInformation(PlatformInformation.SerialNumber)
                             && pInfo.HasPlatformInformation(PlatformInformation.ProcessorName))
                         {
-                            obj = pInfo.GetPlatformInformation(PlatformInformation.SerialNumber);
+                            serial = pInfo.GetPlatformInformation(PlatformInformation.SerialNumber);
                             // Dictionary.Add throws when two members report the same serial
                             // number, so duplicate serials abort the whole topology file build.
-                            serialPlatformName.Add((int)obj, platform.PoName);
+                            serialPlatformName.Add((int)serial, platform.PoName);
 
-                            obj2 = pInfo.GetPlatformInformation(PlatformInformation.ProcessorName);
-                            serialProcessorName.Add((int)obj, (string)obj2);
+                            processorName = pInfo.GetPlatformInformation(PlatformInformation.ProcessorName);
+                            serialProcessorName.Add((int)serial, (string)processorName);
                         }
                     }
                 }
@@ -1796,11 +1792,11 @@ namespace torneTec.PlatformManagement.Platforms
                                     {
                                         serialPlatformName.TryGetValue(target, out targetAddr);
 
-                                        MPTopologyNode tmp = null;
-                                        if (topologyGraph.Members.TryGetValue(target, out tmp) &&
-                                            tmp != null)
+                                        MPTopologyNode neighbour = null;
+                                        if (topologyGraph.Members.TryGetValue(target, out neighbour) &&
+                                            neighbour != null)
                                         {
-                                            neighborIndex = tmp.Neighbours.IndexOf(key);
+                                            neighborIndex = neighbour.Neighbours.IndexOf(key);
                                         }
                                     }
 
@@ -1811,10 +1807,10 @@ namespace torneTec.PlatformManagement.Platforms
                                     // previous port when the neighbour is not in the graph, and
                                     // IndexOf gives -1 when the neighbour does not list this board
                                     // back.
-                                    string tmpValue = (target == 0) ? "NC" : targetAddr + ":" + neighborIndex;
+                                    string portValue = (target == 0) ? "NC" : targetAddr + ":" + neighborIndex;
 
                                     clusterSection.AddProperty(new KeyValuePair<string, string>(
-                                                      "Port" + port, tmpValue));
+                                                      "Port" + port, portValue));
                                     port++;
                                 }
                             }

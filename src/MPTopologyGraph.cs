@@ -17,9 +17,9 @@ namespace torneTec.PlatformManagement.Platforms
         /// </summary>
         private GetProcNameFromSerialFunctor ProcNameGetter { get; set; }
 
-        public MPTopologyGraph(GetProcNameFromSerialFunctor proNameGetter)
+        public MPTopologyGraph(GetProcNameFromSerialFunctor procNameGetter)
         {
-            this.ProcNameGetter = proNameGetter;
+            this.ProcNameGetter = procNameGetter;
             this.members = new Dictionary<int, MPTopologyNode>();
         }
 
@@ -82,12 +82,11 @@ namespace torneTec.PlatformManagement.Platforms
         /// </summary>
         internal IDictionary<string, IEnumerable<string>> GetGridList()
         {
-            var dicGirds = new Dictionary<string, IEnumerable<string>>();
-            Converter<int, string> processorLinkedBy = null;
+            var gridList = new Dictionary<string, IEnumerable<string>>();
             foreach (KeyValuePair<int, MPTopologyNode> item in Members)
             {
                 // Processor names must be unique, because Add throws on a duplicate key.
-                dicGirds.Add(this.ProcNameGetter((item.Key)), item.Value.Neighbours.ConvertAll(processorLinkedBy =
+                gridList.Add(this.ProcNameGetter(item.Key), item.Value.Neighbours.ConvertAll(
                     ((x) =>
                     {
                         if (x == 0)
@@ -97,19 +96,19 @@ namespace torneTec.PlatformManagement.Platforms
                         string linkNr = string.Empty;
                         if (this.members.ContainsKey(x) && (null != this.members[x]))
                         {
-                            var members = this.members[x];
+                            var neighbour = this.members[x];
                             // Without a reverse link no ":n" suffix is added, so only the
                             // neighbour's name shows.
-                            if (members.Neighbours.Contains(item.Key)) // if a member is not connected, the members node can be null
+                            if (neighbour.Neighbours.Contains(item.Key)) // if a member is not connected, the members node can be null
                             {
-                                int connection = members.Neighbours.IndexOf(item.Key);
+                                int connection = neighbour.Neighbours.IndexOf(item.Key);
                                 linkNr = string.Format(":{0}", connection);
                             }
                         }
                         return this.ProcNameGetter(x) + linkNr;
                     })));
             }
-            return dicGirds;
+            return gridList;
         }
 
     }

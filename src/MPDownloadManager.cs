@@ -266,7 +266,7 @@ namespace torneTec.PlatformManagement.Platforms
         {
             PerformanceTimerHelper perfTimer = new PerformanceTimerHelper();
             perfTimer.StartPerformanceTimer("LoadRealTimeApplication");
-            bool mpTermiante = false;
+            bool mpTerminate = false;
             PNGDownloadResult result = PNGDownloadResult.failure;
             ISdfParser2 parser = featureManager.GetFeature("SdfParserProvider") as ISdfParser2;
             if (parser != null)
@@ -386,8 +386,7 @@ namespace torneTec.PlatformManagement.Platforms
                         {
                             if (IsAnyMemberApplicationTerminated())
                             {
-                                int ret = 0;
-                                ret = (int)steerer.Query("ApplicationAlreadyLoadedTerminated", application);
+                                int ret = (int)steerer.Query("ApplicationAlreadyLoadedTerminated", application);
                                 // A Terminate answer ends with terminated and loads nothing. An
                                 // answer of 0 cancels. Any other answer reloads without asking
                                 // again to stop the running application.
@@ -401,15 +400,14 @@ namespace torneTec.PlatformManagement.Platforms
                                 }
                                 else
                                 {
-                                    mpTermiante = true;
+                                    mpTerminate = true;
                                 }
                             }
                             else
                             {
-                                bool rslt;
                                 // The same application is already loaded on every member.
                                 // Declining the reload returns terminated, and nothing is loaded.
-                                rslt = (bool)steerer.Query("ApplicationAlreadyLoaded");
+                                bool rslt = (bool)steerer.Query("ApplicationAlreadyLoaded");
                                 if (!rslt)
                                 {
                                     result = PNGDownloadResult.terminated;
@@ -417,12 +415,11 @@ namespace torneTec.PlatformManagement.Platforms
                                 }
                             }
                         }
-                        if (!mpTermiante)
+                        if (!mpTerminate)
                         { 
-                            bool ret;
                             // The user is asked to stop the running application before it is
                             // replaced. Declining returns failure.
-                            ret = (bool)steerer.Query("StopRunningMPApplication");
+                            bool ret = (bool)steerer.Query("StopRunningMPApplication");
                             if (!ret)
                             {
                                 return result;
@@ -433,10 +430,9 @@ namespace torneTec.PlatformManagement.Platforms
                         try
                         {
                             StartDownloadProgress(application);
-                            bool flash;
                             // The flash choice decides both whether the boards are reset and
                             // whether WriteToFlash is added to the load options.
-                            flash = (bool)steerer.Query("ApplicationTargetFlash", null);
+                            bool flash = (bool)steerer.Query("ApplicationTargetFlash", null);
                             bool reset = IsResetNeeded(flash);
                             if (reset)
                             {
@@ -510,16 +506,16 @@ namespace torneTec.PlatformManagement.Platforms
                                 KeyValuePair<IRtpInfo, IPlatformObject> element = new KeyValuePair<IRtpInfo, IPlatformObject>(rtpInfo, mapping[rtpInfo]);
                                 if (element.Value != null)
                                 {
-                                    string processorName = new FileInfo(element.Key.TargetPath).Name;
+                                    string applicationName = new FileInfo(element.Key.TargetPath).Name;
                                     string platformName = (element.Value as BasePlatform).PlatformName;
-                                    UpdateDownloadProgress(application, memberProgress, "Loading real-time application " + processorName + " on " + platformName);
+                                    UpdateDownloadProgress(application, memberProgress, "Loading real-time application " + applicationName + " on " + platformName);
                                     PNGDownloadResult mpRslt = LoadMemberRTApplication(loadingOptions, ref element);
                                     if (mpRslt != PNGDownloadResult.success)
                                     {
                                         result = PNGDownloadResult.failure;
                                     }
                                     memberProgress += remainingMemberCount;
-                                    UpdateDownloadProgress(application, memberProgress, "Loading real-time application " + processorName + " on " + platformName);
+                                    UpdateDownloadProgress(application, memberProgress, "Loading real-time application " + applicationName + " on " + platformName);
                                 }
                             }
                         }
@@ -569,8 +565,7 @@ namespace torneTec.PlatformManagement.Platforms
                 return state == (int)ProcessorState.Paused || state == (int)ProcessorState.Running;
             }))
             {
-                bool cont;
-                cont = (bool)steerer.Query("StopMPRtp");
+                bool cont = (bool)steerer.Query("StopMPRtp");
                 if (!cont)
                 {
                     result = PNGDownloadResult.canceled;

@@ -177,7 +177,6 @@ namespace torneTec.PlatformManagement.Platforms
 
         public void RemoveHardwareNode(SimpleHardwareNode node, SimpleHardwareNode parent)
         {
-            IHardwareTree tree = node.HardwareTree;
             parent.Remove(node);
         }
         /// <summary>

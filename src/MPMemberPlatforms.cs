@@ -66,7 +66,7 @@ namespace torneTec.PlatformManagement.Platforms {
     /// <param name="key">The key to save the platform object in the PO group</param>
     public bool ContainsKey(string key) {
       // Matches by PoName only, so a key that is the text of a position is never found here.
-      return ItemByName(key) != null ? true : false;
+      return ItemByName(key) != null;
     }
 
     /// <summary>
@@ -106,8 +106,7 @@ namespace torneTec.PlatformManagement.Platforms {
     public IEnumerator<IPlatformObject> GetEnumerator() {
       // The enumerator walks the live set, so inserting or removing during enumeration makes it
       // throw.
-      IEnumerator<IPlatformObject> ret = this.platforms.GetEnumerator();
-      return ret;
+      return this.platforms.GetEnumerator();
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ namespace torneTec.PlatformManagement.Platforms
                 if (postfix.Length > 1)
                 {
                     char[] chars = postfix.ToCharArray();
-                    char a = (char)((byte)(chars[0]) - 1);
+                    char a = (char)(chars[0] - 1);
                     chars[0] = a;
                     postfix = new string(chars);
                 }

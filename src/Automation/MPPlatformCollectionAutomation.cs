@@ -236,7 +236,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
         if (m_STAInvoker.InvokeRequired)
         {
           Common.Automation.STAInvoker.STACallWrapper<int> del = new Common.Automation.STAInvoker.STACallWrapper<int>(() => ((PlatformManagement.Automation.IPmPlatforms)this).Count);
-          return (int)m_STAInvoker.Call<int>(del);
+          return m_STAInvoker.Call<int>(del);
         }
         int result;
         // The flag is scoped by using, so it is released even when the inner call throws.
@@ -302,7 +302,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
       if (m_STAInvoker.InvokeRequired)
       {
         Common.Automation.STAInvoker.STACallWrapper<bool> del = new Common.Automation.STAInvoker.STACallWrapper<bool>(((PlatformManagement.Automation.IPmPlatforms)this).RemoveAll);
-        return (bool)m_STAInvoker.Call<bool>(del);
+        return m_STAInvoker.Call<bool>(del);
       }
       bool result;
       using (new Common.Automation.AutomationFlag(true))
@@ -400,7 +400,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
         // Read-only members skip the configuration lock check, so they still work while
         // configuration is locked.
         Common.Automation.STAInvoker.STACallWrapper<bool, object> del = new Common.Automation.STAInvoker.STACallWrapper<bool, object>(((PlatformManagement.Automation.IPmPlatforms)this).Contains);
-        return (bool)m_STAInvoker.Call<bool, object>(del, Index);
+        return m_STAInvoker.Call<bool, object>(del, Index);
       }
       bool result;
       using (new Common.Automation.AutomationFlag(true))
@@ -415,7 +415,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
       if (m_STAInvoker.InvokeRequired)
       {
         Common.Automation.STAInvoker.STACallWrapper<bool, object> del = new Common.Automation.STAInvoker.STACallWrapper<bool, object>(((PlatformManagement.Automation.IPmPlatforms)this).AddProjectPlatform);
-        return (bool)m_STAInvoker.Call<bool, object>(del, Index);
+        return m_STAInvoker.Call<bool, object>(del, Index);
       }
       bool result;
       using (new Common.Automation.AutomationFlag(true))
@@ -441,7 +441,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
       if (m_STAInvoker.InvokeRequired)
       {
         Common.Automation.STAInvoker.STACallWrapper<bool, object> del = new Common.Automation.STAInvoker.STACallWrapper<bool, object>(((PlatformManagement.Automation.IPmPlatforms)this).AddExistingPlatform);
-        return (bool)m_STAInvoker.Call<bool, object>(del, Index);
+        return m_STAInvoker.Call<bool, object>(del, Index);
       }
       bool result;
       using (new Common.Automation.AutomationFlag(true))
@@ -467,7 +467,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
       if (m_STAInvoker.InvokeRequired)
       {
         Common.Automation.STAInvoker.STACallWrapper<bool, object, string> del = new Common.Automation.STAInvoker.STACallWrapper<bool, object, string>(((PlatformManagement.Automation.IPmPlatforms)this).AddExistingWithCustomName);
-        return (bool)m_STAInvoker.Call<bool, object, string>(del, Index, PlatformName);
+        return m_STAInvoker.Call<bool, object, string>(del, Index, PlatformName);
       }
       bool result;
       using (new Common.Automation.AutomationFlag(true))

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 5: load, load and start, reload, stop, clear flash and their transactions.</summary>
+    /// <summary>Load, load and start, reload, stop, clear flash and their transactions.</summary>
     public class DownloadTests
     {
         private static readonly string[] Parts = { "MASTER", "SLAVE", "SLAVE_B" };

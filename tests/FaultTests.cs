@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 7: the five faults of GAPS.md section B, each through MPPlatform as the example joins it.</summary>
+    /// <summary>Faults once found in the platform, each through MPPlatform as the example joins it.</summary>
     public class FaultTests
     {
         [Fact]
@@ -73,7 +73,7 @@ namespace Tests
             }
         }
 
-        /// <summary>Issue 14, find 4: RemoveAll detaches the members as Remove does.</summary>
+        /// <summary>RemoveAll detaches the members as Remove does.</summary>
         [Fact]
         public void RemoveAllDetachesTheMembers()
         {
@@ -86,7 +86,7 @@ namespace Tests
             }
         }
 
-        /// <summary>Issue 14, find 5: verification resumes after a plain load and after loads of other platforms.</summary>
+        /// <summary>Verification resumes after a plain load and after loads of other platforms.</summary>
         [Fact]
         public void VerificationResumesAfterEveryLoad()
         {

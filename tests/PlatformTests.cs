@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 3: start, members, register, verification, information, automation, dispose.</summary>
+    /// <summary>Start, members, register, verification, information, automation, dispose.</summary>
     public class PlatformTests
     {
         [Fact]

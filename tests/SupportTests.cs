@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 6: support info and the context menu of member nodes.</summary>
+    /// <summary>Support info and the context menu of member nodes.</summary>
     public class SupportTests
     {
         [Fact]

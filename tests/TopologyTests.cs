@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 4: gigalink topology check, grid information, Topology.inf and the XGrid window.</summary>
+    /// <summary>Gigalink topology check, grid information, Topology.inf and the XGrid window.</summary>
     public class TopologyTests
     {
         private static string Links(string a, string b, string c)

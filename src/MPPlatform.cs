@@ -147,7 +147,7 @@ namespace torneTec.PlatformManagement.Platforms
             IHardwareNode mpNode = FindMpNode();
             // The platform is unsubscribed first so it raises no further updates, and then its
             // root node is looked up in this tree.
-            IHardwareNode rootNode = FindMemberRootNode2(member);
+            IHardwareNode rootNode = FindMemberRootNodeInMpTree(member);
 
             if (mpNode != null && rootNode != null)
             {
@@ -192,7 +192,7 @@ namespace torneTec.PlatformManagement.Platforms
             return rootNodes;
         }
 
-        private IHardwareNode FindMemberRootNode2(IHardwareTree member)
+        private IHardwareNode FindMemberRootNodeInMpTree(IHardwareTree member)
         {
             IHardwareNode rootNode = null;
 
